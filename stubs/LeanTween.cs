@@ -24,8 +24,11 @@ public class LeanTween : MonoBehaviour
 
     static LTDescr Add(LTDescr tween)
     {
-        if (runner == null) runner = new GameObject("~LeanTween").AddComponent<LeanTween>();
-        DontDestroyOnLoad(runner.gameObject);
+        if (runner == null)
+        {
+            runner = new GameObject("~LeanTween").AddComponent<LeanTween>();
+            DontDestroyOnLoad(runner.gameObject);
+        }
         tweens.Add(tween);
         return tween;
     }
@@ -34,8 +37,8 @@ public class LeanTween : MonoBehaviour
     {
         foreach (var tween in tweens.ToArray())
         {
-            if (tween.target == null) tweens.Remove(tween);
-            if (tween.target == null || (tween.delay -= Time.deltaTime) > 0) continue;
+            if (tween.target == null) { tweens.Remove(tween); continue; }
+            if ((tween.delay -= Time.deltaTime) > 0) continue;
             var t = tween.target.transform;
             if (!tween.begun) tween.from = tween.scale ? t.localScale : t.position;
             tween.begun = true;
