@@ -175,7 +175,8 @@ public static class Program
         spawner.lastMast = Mast("Mast1", ship, 2).transform;
         spawner.mastPrefabs = new[] { Mast("Mast1", prefabs, 2), Mast("Mast2", prefabs, 3), Mast("Mast3", prefabs, 2) };
         game.adsControllerPrefab = Add<SDKManager>("SDKManager", prefabs).gameObject;
-        game.bgMusicPrefab = Add<AudioSource>("BgMusic", prefabs).gameObject;
-        game.bgMusicPrefab.GetComponent<AudioSource>().clip = Sound("music");
+        var music = Add<AudioSource>("BgMusic", prefabs);
+        music.clip = Sound("music");
+        game.bgMusicPrefab = music.gameObject;
     }
 }

@@ -6,7 +6,7 @@ using UnityEngine;
 public class LTDescr
 {
     internal GameObject target;
-    internal bool scale, begun;
+    internal bool scale;
     internal Vector3 from, to;
     internal float time, delay, passed;
     internal Action onComplete;
@@ -40,8 +40,7 @@ public class LeanTween : MonoBehaviour
             if (tween.target == null) { tweens.Remove(tween); continue; }
             if ((tween.delay -= Time.deltaTime) > 0) continue;
             var t = tween.target.transform;
-            if (!tween.begun) tween.from = tween.scale ? t.localScale : t.position;
-            tween.begun = true;
+            if (tween.passed == 0) tween.from = tween.scale ? t.localScale : t.position;
             var done = (tween.passed += Time.deltaTime) >= tween.time;
             var value = done ? tween.to : tween.from + (tween.to - tween.from) * (tween.passed / tween.time);
             if (tween.scale) t.localScale = value; else t.position = value;
