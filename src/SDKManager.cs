@@ -60,8 +60,7 @@ public class SDKManager : MonoBehaviour
 
     public string getTime()
     {
-        DateTime dateTime = System.DateTime.Now.ToLocalTime();
-        return dateTime.ToString("yyyy-MM-dd");
+        return DateTime.Now.ToString("yyyy-MM-dd");
     }
 
     public void ShowBannerAd()
@@ -150,7 +149,7 @@ public class SDKManager : MonoBehaviour
                 {
                     int count = PlayerPrefs.GetInt(getTime() + "_count");
                     PlayerPrefs.SetInt("coin", PlayerPrefs.GetInt("coin") + Constants.REWARDED_VIDEO_COIN);
-                    PlayerPrefs.SetInt(getTime() + "_count", (count + 1));
+                    PlayerPrefs.SetInt(getTime() + "_count", count + 1);
                     PlayerPrefs.Save();
 
                     GameController.Instance.UpdateCoinText();
