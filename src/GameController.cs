@@ -246,7 +246,7 @@ public class GameController : MonoBehaviour
 
         for (int i = 0; i < scroll.childCount; i++)
         {
-            if (PlayerPrefs.GetInt("pirate" + i.ToString()) == 1)
+            if (PlayerPrefs.GetInt("pirate" + i) == 1)
             {
                 scroll.GetChild(i).GetChild(0).GetComponent<Image>().color = Color.white;
                 scroll.GetChild(i).GetChild(1).GetComponent<Image>().sprite = select;
@@ -256,7 +256,7 @@ public class GameController : MonoBehaviour
             {
                 scroll.GetChild(i).GetChild(0).GetComponent<Image>().color = Color.black;
                 scroll.GetChild(i).GetChild(1).GetComponent<Image>().sprite = buy;
-                scroll.GetChild(i).GetChild(1).GetChild(0).GetComponent<Text>().text = string.Empty + Constants.PIRATE_PRICE;
+                scroll.GetChild(i).GetChild(1).GetChild(0).GetComponent<Text>().text = Constants.PIRATE_PRICE.ToString();
             }
         }
     }
